@@ -84,8 +84,8 @@ namespace Lormera.LockdownBrowser.Handlers
             // Opens in append mode and creates the file if it is missing.
             using (StreamWriter w = new StreamWriter(logFile, true))
             {
-                // hh is a 12-hour clock with no AM/PM, so 14:05 is logged as 02:05.
-                w.WriteLine($"{DateTime.Now:MM/dd/yy hh:mm:ss} {errorMsg}");
+                // HH is the 24-hour clock, so 14:05 and 02:05 read apart.
+                w.WriteLine($"{DateTime.Now:MM/dd/yy HH:mm:ss} {errorMsg}");
             }
         }
 
