@@ -102,10 +102,10 @@ namespace Lormera.LockdownBrowser.Security
             // been updated, with a timeout of about 5 seconds
             int timeout = 5;
             int count = 0;
-            // Waits while the screens still look as they did before the switch. count++ <= 5
-            // allows up to 6 sleeps, about 6 seconds, then carries on either way.
+            // Waits while the screens still look as they did before the switch, up to 5 sleeps,
+            // then carries on either way.
             while (DoExtendedDisplaysExist() == disableExtendedDisplays &&
-                    count++ <= timeout)
+                    count++ < timeout)
             {
                 Thread.Sleep(1000);
             }

@@ -140,7 +140,7 @@ public static class DiagnosticsCheck
 		// "32-bit" is a bad name... it means this is not a 64 bit OS.
 		var architecture = "32-bit";
 
-		var osRootRegistryKey = registryKey.OpenSubKey("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion");
+		var osRootRegistryKey = registryKey.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion");
 		// The Wow6432Node key exists only on 64-bit Windows, so finding it sets the architecture
 		// and its product name takes precedence.
 		var osRootRegistryKey64 = registryKey.OpenSubKey("SOFTWARE\\Wow6432Node\\Microsoft\\Windows NT\\CurrentVersion");
@@ -234,10 +234,9 @@ public static class DiagnosticsCheck
 		var sb = new StringBuilder();
 		foreach (var queryObj in searcher.Get())
 		{
-			// WMI reports these in kilobytes, so dividing by 1024 yields megabytes despite the K
-			// suffix; e.g. 16,777,216 KB becomes 16,384.
-			var totalMemoryKb = Convert.ToInt32(queryObj["TotalVisibleMemorySize"]) / 1024;
-			var freeMemoryKb = Convert.ToInt32(queryObj["FreePhysicalMemory"]) / 1024;
+			// WMI reports these in kilobytes, shown as they are with the K suffix.
+			var totalMemoryKb = Convert.ToInt32(queryObj["TotalVisibleMemorySize"]);
+			var freeMemoryKb = Convert.ToInt32(queryObj["FreePhysicalMemory"]);
 			sb.Append($"Total={totalMemoryKb:#,#}K, ");
 			sb.Append($"Free={freeMemoryKb:#,#}K");
 		}
@@ -342,6 +341,7 @@ public static class DiagnosticsCheck
 	private static IEnumerable<string> GetRunningApplications()
 	{
 		var data = new List<string>();
+		runningApplicationNames.Clear();
 		desktopUtils.EnumDesktopWindows(EnumWindowsProcVisible);
 		data.Add($"RUNNING APPLICATIONS ({runningApplicationNames.Count}):");
 		data.AddRange(runningApplicationNames.OrderBy(t => t).Select(t => "   " + t));
@@ -350,7 +350,7 @@ public static class DiagnosticsCheck
 	}
 
 	/// <summary>
-	/// This list is static and never cleared, so names from earlier calls stay in later reports.
+	/// Filled anew by each report, so it lists only what runs now.
 	/// </summary>
 	private static readonly List<string> runningApplicationNames = new();
 
