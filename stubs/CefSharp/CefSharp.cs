@@ -117,12 +117,10 @@ namespace CefSharp
 
     public class WindowInfo
     {
-        public IntPtr ParentHandle { get; private set; }
         public string WindowName { get; private set; }
 
         public void SetAsPopup(IntPtr parentHandle, string windowName)
         {
-            ParentHandle = parentHandle;
             WindowName = windowName;
         }
     }

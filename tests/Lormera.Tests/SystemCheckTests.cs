@@ -12,7 +12,7 @@ namespace Lormera.Tests
     public class SystemCheckTests
     {
         /// <summary>Points the WMI stand-in at a folder of the test's own that stands for /.</summary>
-        private static string MachineRoot(params (string path, string text)[] files)
+        private static void MachineRoot(params (string path, string text)[] files)
         {
             var root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             foreach (var (path, text) in files)
@@ -21,7 +21,6 @@ namespace Lormera.Tests
                 File.WriteAllText(Path.Combine(root, path), text);
             }
             Environment.SetEnvironmentVariable("WMI_STUB_ROOT", root);
-            return root;
         }
 
         [Fact]

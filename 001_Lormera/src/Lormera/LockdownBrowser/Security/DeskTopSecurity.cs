@@ -26,7 +26,7 @@ namespace Lormera.LockdownBrowser.Security
         private void WindowMonitor_Tick(object sender, EventArgs e)
         {
             // ActiveForm is null when no window of this program is active.
-            if (Form.ActiveForm == null && !_mainForm.IsDisposed)
+            if (Form.ActiveForm == null)
             {
                 _mainForm.Activate();
             }
