@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -98,7 +99,7 @@ namespace Lormera.CryptoLibrary
         public static float GetAppSettingFloat(string settingName, float defaultValue)
         {
             float value;
-            if (!float.TryParse(GetAppSetting(settingName), out value))
+            if (!float.TryParse(GetAppSetting(settingName), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
                 value = defaultValue;
 
             return value;

@@ -46,14 +46,19 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : ReadOnlyCollection<ManagementBaseObject>
+    public class ManagementObjectCollection : ReadOnlyCollection<ManagementBaseObject>, IDisposable
     {
         internal ManagementObjectCollection(IList<ManagementBaseObject> objects) : base(objects)
         {
         }
+
+        /// <summary>The objects are read into memory, so there is nothing to release.</summary>
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : ComponentModel.Component
     {
         private readonly ObjectQuery _query;
 

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Xml;
 using Lormera.CryptoLibrary;
 using Xunit;
@@ -39,6 +41,27 @@ namespace Lormera.Tests
             Assert.True(CryptoSettings.GetAppSettingBool("Timeout"));
             Assert.Equal("notepad.exe", CryptoSettings.GetSettingListString("allowedApplications"));
             Assert.Equal("Timeout", Assert.Single(CryptoSettings.GetAllAppSettings()).Name);
+        }
+
+        [Fact]
+        public void FloatSettingsReadTheDotAsDecimalPointUnderACommaCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                BrowserSettings.SettingsXML.LoadXml(SettingsXml);
+                BrowserSettings.WriteAppSetting("Timeout", "1.5");
+                Assert.Equal(1.5f, BrowserSettings.GetAppSettingFloat("Timeout", 2f));
+                CryptoSettings.SettingsXML.LoadXml(SettingsXml);
+                CryptoSettings.WriteAppSetting("Timeout", "1.5");
+                Assert.Equal(1.5f, CryptoSettings.GetAppSettingFloat("Timeout", 2f));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                BrowserSettings.Load();
+            }
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.IO;
 using System.Reflection;
@@ -83,9 +84,9 @@ namespace Lormera.LockdownBrowser
         {
 
             string temp = GetAppSetting(settingName);
-            // Parses with the current culture, so "1.5" may fail on machines using a comma decimal
-            // separator and fall back to the default.
-            if (!float.TryParse(temp, out float result))
+            // Parses with the invariant culture, so "1.5" reads as 1.5 whatever the machine's
+            // decimal separator.
+            if (!float.TryParse(temp, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float result))
                 result = defaultValue;
 
             return result;

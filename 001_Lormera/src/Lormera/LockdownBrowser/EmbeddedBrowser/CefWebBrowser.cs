@@ -153,7 +153,7 @@ namespace Lormera.LockdownBrowser.EmbeddedBrowser
                 // throws.
                 _dtSecurity?.EnableWindowMonitor(false);
 
-                var ie = new IEPrint(fileName);
+                using var ie = new IEPrint(fileName);
                 ie.ShowDialog(this);
             }
             finally
@@ -170,7 +170,14 @@ namespace Lormera.LockdownBrowser.EmbeddedBrowser
         {
             var fileName = (string)stateInfo;
             Thread.Sleep(10000);
-            File.Delete(fileName);
+            try
+            {
+                File.Delete(fileName);
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.LogError(ex.Message);
+            }
         }
 
         private void RaiseCloseBrowser()

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Management;
 using System.Net;
 using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Security.Principal;
 using System.Text;
 using System.Threading;
@@ -230,9 +231,10 @@ public static class DiagnosticsCheck
 
 	private static string GetMemoryInfo()
 	{
-		var searcher = new ManagementObjectSearcher(new ObjectQuery("SELECT * FROM CIM_OperatingSystem"));
+		using var searcher = new ManagementObjectSearcher(new ObjectQuery("SELECT * FROM CIM_OperatingSystem"));
+		using var operatingSystems = searcher.Get();
 		var sb = new StringBuilder();
-		foreach (var queryObj in searcher.Get())
+		foreach (var queryObj in operatingSystems)
 		{
 			// WMI reports these in kilobytes, shown as they are with the K suffix.
 			var totalMemoryKb = Convert.ToInt32(queryObj["TotalVisibleMemorySize"]);
@@ -257,9 +259,10 @@ public static class DiagnosticsCheck
 
 	private static List<string> GetAudioDeviceInfo()
 	{
-		var searcher = new ManagementObjectSearcher(new ObjectQuery("SELECT * FROM Win32_SoundDevice"));
+		using var searcher = new ManagementObjectSearcher(new ObjectQuery("SELECT * FROM Win32_SoundDevice"));
+		using var soundDevices = searcher.Get();
 		var data = new List<string>();
-		foreach (var queryObj in searcher.Get())
+		foreach (var queryObj in soundDevices)
 		{
 			var name = queryObj["Name"];
 			var mfg = queryObj["Manufacturer"];
@@ -290,7 +293,7 @@ public static class DiagnosticsCheck
 				var ipAddress = addressInformation.Address.ToString();
 
 				// skip ipv6
-				if (ipAddress.Contains("::"))
+				if (addressInformation.Address.AddressFamily == AddressFamily.InterNetworkV6)
 				{
 					continue;
 				}
@@ -304,9 +307,10 @@ public static class DiagnosticsCheck
 
 	private static List<string> GetVideoDeviceInfo()
 	{
-		var searcher = new ManagementObjectSearcher(new ObjectQuery("SELECT * FROM Win32_VideoController"));
+		using var searcher = new ManagementObjectSearcher(new ObjectQuery("SELECT * FROM Win32_VideoController"));
+		using var videoControllers = searcher.Get();
 		var data = new List<string>();
-		foreach (var queryObj in searcher.Get())
+		foreach (var queryObj in videoControllers)
 		{
 			var name = queryObj["Name"];
 			var status = queryObj["Status"];

@@ -10,8 +10,9 @@ public static class VirtualMachineCheck
 	/// </summary>
 	public static bool IsRunningInVM()
 	{
-		var win32ComputerSystem = new ManagementObjectSearcher("Select * from Win32_ComputerSystem");
-		foreach (ManagementObject obj in win32ComputerSystem.Get())
+		using var win32ComputerSystem = new ManagementObjectSearcher("Select * from Win32_ComputerSystem");
+		using var computerSystems = win32ComputerSystem.Get();
+		foreach (ManagementObject obj in computerSystems)
 		{
 			if (obj["Model"].ToString().ToLower().Contains("virtual"))
 			{
