@@ -27,10 +27,9 @@ namespace Lormera.CryptoLibrary
             {
                 while (!reader.EndOfStream)
                 {
-                    var lineFromFile = reader.ReadLine();
-                    var line = lineFromFile;
+                    var line = reader.ReadLine();
                     if (isEncrypted)
-                        line = Crypto.Decrypt(lineFromFile, null);
+                        line = Crypto.Decrypt(line, null);
                     
                     decryptedString.Append(line);
                 }

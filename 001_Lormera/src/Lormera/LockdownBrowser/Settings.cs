@@ -83,10 +83,9 @@ namespace Lormera.LockdownBrowser
         public static float GetAppSettingFloat(string settingName, float defaultValue)
         {
 
-            string temp = GetAppSetting(settingName);
             // Parses with the invariant culture, so "1.5" reads as 1.5 whatever the machine's
             // decimal separator.
-            if (!float.TryParse(temp, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float result))
+            if (!float.TryParse(GetAppSetting(settingName), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float result))
                 result = defaultValue;
 
             return result;

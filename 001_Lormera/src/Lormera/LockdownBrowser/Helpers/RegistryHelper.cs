@@ -14,8 +14,7 @@ namespace Lormera.LockdownBrowser.Helpers
             try {
                 // Always opens under HKEY_CURRENT_USER with write access. Returns null when the
                 // key does not exist or cannot be opened, so callers must check for null.
-                RegistryKey regKey = Registry.CurrentUser.OpenSubKey(keyPath, true);
-                return regKey;
+                return Registry.CurrentUser.OpenSubKey(keyPath, true);
             }
             catch (Exception ex) {
                 Console.WriteLine(string.Format("Exception: {0}", ex));

@@ -395,8 +395,7 @@ public static class DiagnosticsCheck
 		foreach (var procInfo in procInfoList.OrderByDescending(t => t.CpuPercentage))
 		{
 			var cpuPct = getCpuPercentage ? $"CPU={procInfo.CpuPercentage:N0}%\t" : "";
-			var pline = $"   {cpuPct}Memory={procInfo.MemUsage / 1024:N0}K\tName={procInfo.Name}";
-			data.Add(pline);
+			data.Add($"   {cpuPct}Memory={procInfo.MemUsage / 1024:N0}K\tName={procInfo.Name}");
 		}
 
 		return data;
