@@ -162,11 +162,11 @@ namespace Lormera.LockdownBrowser.EmbeddedBrowser
                 // Deletion is deferred on a pool thread, so the dialog's close does not wait on
                 // it; the ten-second pause before the delete gives the print job time to finish
                 // reading the file.
-                ThreadPool.QueueUserWorkItem(DeletePrintFileAsnc, fileName);
+                ThreadPool.QueueUserWorkItem(DeletePrintFileAsync, fileName);
             }
         }
 
-        private void DeletePrintFileAsnc(object stateInfo)
+        private void DeletePrintFileAsync(object stateInfo)
         {
             var fileName = (string)stateInfo;
             Thread.Sleep(10000);

@@ -25,11 +25,11 @@ namespace Lormera.LockdownBrowser.Helpers
         /// <summary>
         /// Sets the named value on the given registry key.
         /// </summary>
-        public static bool SetKeyValue(RegistryKey regKey, string keyValue, int value) {
+        public static bool SetKeyValue(RegistryKey regKey, string valueName, int value) {
             try {
                 // An int value is stored as a DWORD. Failures, including a null key, are reported
                 // as false.
-                regKey.SetValue(keyValue, value);
+                regKey.SetValue(valueName, value);
                 return true;
             }
             catch (Exception ex) {
@@ -42,9 +42,9 @@ namespace Lormera.LockdownBrowser.Helpers
         /// This method retrieves the valueName value string from the registry.
         /// e.g.) a valueName for proxy value will be "ProxyServer".
         /// </summary>
-        public static string GetKeyValue(RegistryKey regKey, string keyValue) {
+        public static string GetKeyValue(RegistryKey regKey, string valueName) {
             try {
-                object valueObj = regKey.GetValue(keyValue);
+                object valueObj = regKey.GetValue(valueName);
                 // Null when the value is absent. Non-string values are returned through ToString,
                 // so a DWORD comes back as its decimal text.
                 return valueObj == null ? null : valueObj.ToString();
